@@ -1,0 +1,49 @@
+using HarmonyLib;
+using UnityEngine;
+using Zen.Lib;
+
+namespace EvsaNex;
+
+[HarmonyPatch]
+internal static class SearchPatch
+{
+    [HarmonyPatch(typeof(PlayerController), nameof(PlayerController.TakeInput))]
+    [HarmonyPostfix]
+    private static void PlayerController_TakeInput(ref bool __result)
+    {
+        // Player input is suppressed while a search is turning the view.
+        __result = __result && !Search.BlockInput;
+    }
+
+    [HarmonyPatch(typeof(CharacterAnimEvent), nameof(CharacterAnimEvent.UpdateHeadRotation))]
+    [HarmonyPrefix]
+    private static void CharacterAnimEvent_UpdateHeadRotation(CharacterAnimEvent __instance, ref bool __runOriginal)
+    {
+        // Only the local player's head is redirected, and only while a search has results.
+        if (__instance.m_character != Player.m_localPlayer) return;
+        if (!Player.m_localPlayer.IsReady()) return;
+        if (!Search.Result.IsActive || Search.Result.Found.Count == 0) return;
+        // Skipping the original stops the game from overwriting the head direction set here.
+        __runOriginal = false;
+
+        var lookDir = __instance.GetLookFromPos();
+        var closest = Vector3.zero;
+        var closestDistance = float.PositiveInfinity;
+        foreach (var result in Search.Result.Found)
+        {
+            // Results whose piece was destroyed are skipped.
+            if (!result.Piece) continue;
+            var targetPos = result.Position;
+
+            // Despite its name, lookDir holds the head position. Distance is measured from it.
+            var dist = targetPos.DistanceTo(lookDir);
+
+            if (dist >= closestDistance) continue;
+            closestDistance = dist;
+            closest = targetPos;
+        }
+
+        // Easing 10% per call turns the head smoothly toward the closest result.
+        __instance.m_headLookDir = Vector3.Slerp(__instance.m_headLookDir, (closest - lookDir).normalized, 0.1f);
+    }
+}

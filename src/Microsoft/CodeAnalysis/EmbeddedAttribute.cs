@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis;
+
+/// <summary>
+/// Marker attribute with no members.
+/// </summary>
+internal sealed class EmbeddedAttribute : System.Attribute
+{
+    public EmbeddedAttribute() { }
+}
