@@ -29,7 +29,7 @@ namespace EvsaNex
         public Vector3 Position => transform.position;
         public HashSet<string> GetItemNames()
         {
-            throw new System.NotImplementedException("this is not yet implemented and should not be called");
+            return ItemTotals.Keys.ToHashSet();
         }
 
         private Zen.Lib.Tally _itemTotalsCache;
