@@ -66,8 +66,10 @@ internal static class Search
             return;
         }
 
-        // Earlier highlights are cleared before the new search fills Result.
+        // Earlier highlights are cleared before the new search fills a fresh Result, whose
+        // Timestamp dates this search.
         Reset();
+        Result = new SearchResult();
         ISearchable closest = null;
         var closestDst = float.PositiveInfinity;
         var total = 0;

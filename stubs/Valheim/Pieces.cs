@@ -202,8 +202,8 @@ public class Container : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Awake()
     {
-        m_nview = GetComponent<ZNetView>();
-        m_piece = GetComponent<Piece>();
+        m_nview = GetComponentInParent<ZNetView>();
+        m_piece = GetComponentInParent<Piece>();
         m_inventory = new Inventory(m_name, m_width, m_height);
     }
 

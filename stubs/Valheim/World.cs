@@ -166,11 +166,7 @@ public static class Game
         main.AddComponent<ZNetScene>().m_prefabs = Pieces.ToList();
         main.SetActive(true);
 
-        var hud = new GameObject("Hud").AddComponent<Hud>();
-        hud.m_pieceSelectionWindow = new GameObject("PieceSelection");
-        hud.m_pieceSelectionWindow.SetActive(false);
-        hud.m_requirementItems = Enumerable.Range(0, 4).Select(_ => InventoryGui.CreateRequirementElement(hud.m_pieceSelectionWindow.transform)).ToArray();
-
+        // The inventory screen updates its hover before the HUD reads it, each frame.
         var gui = new GameObject("InventoryGui").AddComponent<InventoryGui>();
         gui.m_dropButton = new GameObject("DropButton", typeof(RectTransform), typeof(Image), typeof(UnityEngine.UI.Button)).GetComponent<UnityEngine.UI.Button>();
         var grid = new GameObject("PlayerGrid", typeof(RectTransform), typeof(RectMask2D), typeof(InventoryGrid));
@@ -178,6 +174,11 @@ public static class Game
         grid.GetComponent<RectMask2D>().canvasRect = new Rect(0, 0, 8 * 70, 4 * 70);
         gui.m_playerGrid = grid.GetComponent<InventoryGrid>();
         gui.m_recipeRequirementList = Enumerable.Range(0, 4).Select(_ => InventoryGui.CreateRequirementElement(gui.transform)).ToArray();
+
+        var hud = new GameObject("Hud").AddComponent<Hud>();
+        hud.m_pieceSelectionWindow = new GameObject("PieceSelection");
+        hud.m_pieceSelectionWindow.SetActive(false);
+        hud.m_requirementItems = Enumerable.Range(0, 4).Select(_ => InventoryGui.CreateRequirementElement(hud.m_pieceSelectionWindow.transform)).ToArray();
 
         return SpawnPlayer(spawnPoint);
     }

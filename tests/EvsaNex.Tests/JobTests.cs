@@ -146,9 +146,13 @@ public partial class JobTests
 
         Assert.Equal("Sign\n[<color=yellow><b>E</b></color>] Search\n[<color=yellow><b>1-8</b></color>] Set item\n" +
             "<color=#A0A0A0>Coins</color><color=#A0A0A0>  12,345</color>", sign.GetHoverText());
+        Assert.Equal("12.3k", Count(sign));
         using (Setting(Configs.ItemDisplayStyle, Configs.ItemDisplayMode.Text))
             Assert.Equal("Sign\n[<color=yellow><b>E</b></color>] Write\n[<color=yellow><b>1-8</b></color>] Set item\n" +
                 "<color=#A0A0A0>Coins</color>", sign.GetHoverText());
+        Ward(o + new Vector3(0, 0, 2));
+        StandIn.RunFrame();
+        Assert.Equal("Sign\n<color=#A0A0A0>Coins</color>", sign.GetHoverText());
     }
 
     [Fact]
@@ -227,6 +231,11 @@ public partial class JobTests
         Assert.False(ShowsItem(loaded));
         loaded.m_nview.HandleRPC(12345, "RPC_SyncDisplayItem", "Stone".GetStableHashCode());
         Assert.Equal("8", Count(loaded));
+        // This player's own broadcast and an unknown item change nothing.
+        loaded.m_nview.HandleRPC(ZNet.GetUID(), "RPC_SyncDisplayItem", 0);
+        loaded.m_nview.HandleRPC(12345, "RPC_SyncDisplayItem", 999);
+        Assert.True(ShowsItem(loaded));
+        Assert.Equal("8", Count(loaded));
     }
 
     [Fact]
@@ -291,6 +300,10 @@ public partial class JobTests
         using (Setting(Configs.CraftingStation, "piece_workbench"))
             Assert.Equal("$piece_workbench", piece.m_craftingStation.m_name);
         Assert.Null(piece.m_craftingStation);
+        using (Setting(Configs.CraftingStation, "no_such_station"))
+            Assert.Equal("None", Configs.CraftingStation.Value);
+        using (Setting(Configs.HighlightDuration, 99f))
+            Assert.Equal(60f, Configs.HighlightDuration.Value);
     }
 
     [Fact]
@@ -320,6 +333,15 @@ public partial class JobTests
         Assert.Empty(Object.FindObjectsByType<WatcherStaticResource>(FindObjectsSortMode.None));
         Assert.Null(sign.transform.Find("EvsaNex"));
         Assert.False(Assets.SignIconMaterial);
+
+        // Refused beside an incompatible sign add-on, and without Jotunn.
+        Chainloader.PluginInfos["Azumatt.AzuSigns"] = new BepInEx.PluginInfo();
+        Assert.Null(Chainloader.LoadPlugin(typeof(Plugin).Assembly));
+        Chainloader.PluginInfos.Remove("Azumatt.AzuSigns");
+        var jotunn = Chainloader.PluginInfos[Jotunn.Main.ModGuid];
+        Chainloader.PluginInfos.Remove(Jotunn.Main.ModGuid);
+        Assert.Null(Chainloader.LoadPlugin(typeof(Plugin).Assembly));
+        Chainloader.PluginInfos[Jotunn.Main.ModGuid] = jotunn;
 
         World.Plugin = Chainloader.LoadPlugin(typeof(Plugin).Assembly);
         StandIn.RunFrame();
