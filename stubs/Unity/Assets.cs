@@ -75,13 +75,8 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Escape = 27,
-        E = 101,
         W = 119,
-        Tab = 9,
         LeftShift = 304,
-        Mouse0 = 323,
-        Mouse1 = 324,
         Mouse2 = 325
     }
 }

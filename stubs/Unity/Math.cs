@@ -3,15 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Vector2
-    {
-        public float x, y;
-        public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public override string ToString() => $"({x:F2}, {y:F2})";
-    }
-
     public struct Vector3 : IEquatable<Vector3>
     {
         public float x, y, z;
@@ -36,7 +27,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
@@ -51,7 +41,7 @@ namespace UnityEngine
             if (la < 1e-5f || lb < 1e-5f) return Lerp(a, b, t);
             var na = a / la;
             var nb = b / lb;
-            var angle = MathF.Acos(Math.Clamp(Dot(na, nb), -1f, 1f));
+            var angle = MathF.Acos(Math.Clamp(na.x * nb.x + na.y * nb.y + na.z * nb.z, -1f, 1f));
             if (angle < 1e-4f) return Lerp(a, b, t);
             var dir = (na * MathF.Sin((1 - t) * angle) + nb * MathF.Sin(t * angle)) / MathF.Sin(angle);
             return dir * (la + (lb - la) * t);
@@ -69,15 +59,6 @@ namespace UnityEngine
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
-
-        /// <summary>
-        /// Rotation of the given degrees about the y axis, the only turn pieces make.
-        /// </summary>
-        public static Quaternion Euler(float x, float y, float z)
-        {
-            var h = y * Mathf.Deg2Rad / 2;
-            return new Quaternion(0, MathF.Sin(h), 0, MathF.Cos(h));
-        }
 
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
@@ -104,7 +85,6 @@ namespace UnityEngine
 
         public static Color black => new Color(0, 0, 0);
         public static Color white => new Color(1, 1, 1);
-        public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
         public static bool operator ==(Color a, Color b) => a.r == b.r && a.g == b.g && a.b == b.b && a.a == b.a;
@@ -130,19 +110,11 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public float xMax => x + width;
-        public float yMax => y + height;
-        public bool Contains(Vector3 point) => point.x >= x && point.x < xMax && point.y >= y && point.y < yMax;
+        public bool Contains(Vector3 point) => point.x >= x && point.x < x + width && point.y >= y && point.y < y + height;
     }
 
     public static class Mathf
     {
-        public const float Deg2Rad = MathF.PI / 180f;
         public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);
-        public static float Clamp(float v, float min, float max) => Math.Clamp(v, min, max);
-        public static float Max(float a, float b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static float Abs(float v) => Math.Abs(v);
-        public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-5f;
     }
 }

@@ -388,8 +388,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) => StandIn.Coroutines.Remove(routine);
-
-        public void StopAllCoroutines() => StandIn.Coroutines.RemoveAll(c => c.owner == this);
     }
 
     public sealed class Coroutine
@@ -428,8 +426,6 @@ namespace UnityEngine
         }
 
         public Transform root => _parent is null ? this : _parent.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public Vector3 position
         {
@@ -442,8 +438,6 @@ namespace UnityEngine
             get => _parent is null ? localRotation : _parent.rotation * localRotation;
             set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
-
-        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p)
         {

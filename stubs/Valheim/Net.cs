@@ -164,20 +164,14 @@ public static class ZInput
     private static readonly Dictionary<string, (List<KeyCode> keys, List<string> pads)> Buttons = new Dictionary<string, (List<KeyCode>, List<string>)>();
     private static readonly HashSet<object> Held = new HashSet<object>();
     private static readonly HashSet<object> Released = new HashSet<object>();
-    private static readonly HashSet<object> Pressed = new HashSet<object>();
 
     public static Vector3 pointerPosition;
     public static bool m_gamepadActive;
 
     static ZInput()
     {
-        StandIn.EndOfFrame += () =>
-        {
-            Released.Clear();
-            Pressed.Clear();
-        };
+        StandIn.EndOfFrame += Released.Clear;
         AddButton("Forward", KeyCode.W);
-        AddButton("Use", KeyCode.E);
     }
 
     public static void AddButton(string name, KeyCode key) => Binding(name).keys.Add(key);
@@ -194,7 +188,6 @@ public static class ZInput
 
     public static bool GetKey(KeyCode key) => Held.Contains(key);
     public static bool GetButton(string name) => Any(name, Held);
-    public static bool GetButtonDown(string name) => Any(name, Pressed);
     public static bool GetButtonUp(string name) => Any(name, Released);
     public static bool IsGamepadActive() => m_gamepadActive;
 
@@ -203,7 +196,7 @@ public static class ZInput
     /// </summary>
     public static void Press(object keyOrPad)
     {
-        if (Held.Add(keyOrPad)) Pressed.Add(keyOrPad);
+        Held.Add(keyOrPad);
     }
 
     public static void Release(object keyOrPad)

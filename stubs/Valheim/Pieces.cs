@@ -51,8 +51,6 @@ public class Inventory
 
     public bool HaveItem(string name) => m_inventory.Any(i => i.m_shared.m_name == name);
 
-    public int CountItems(string name) => m_inventory.Where(i => i.m_shared.m_name == name).Sum(i => i.m_stack);
-
     /// <summary>
     /// Tops up stacks of the item first, then fills free slots; what does not fit is not added.
     /// </summary>
@@ -127,8 +125,6 @@ public class Piece : MonoBehaviour
     public long GetCreator() => m_nview && m_nview.GetZDO() != null ? m_nview.GetZDO().GetLong(ZDOVars.s_creator) : 0;
 
     public bool IsPlacedByPlayer() => GetCreator() != 0;
-
-    public bool IsCreator() => Player.m_localPlayer && GetCreator() == Player.m_localPlayer.GetPlayerID();
 
     [Serializable]
     public class Requirement
@@ -325,8 +321,6 @@ public class Fireplace : MonoBehaviour
     }
 
     private float GetFuel() => m_nview.GetZDO().GetFloat(ZDOVars.s_fuel);
-
-    public bool IsBurning() => m_infiniteFuel || GetFuel() > 0;
 
     /// <summary>
     /// No more fuel fits: a whole unit would pass the maximum.
