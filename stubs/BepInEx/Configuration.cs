@@ -105,8 +105,6 @@ namespace BepInEx.Configuration
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new();
 
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public IEnumerable<ConfigDefinition> Keys => entries.Values.Select(e => e.Definition);
-        public int Count => entries.Count;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
@@ -121,12 +119,6 @@ namespace BepInEx.Configuration
             var entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription);
             entries.Add((section, key), entry);
             return entry;
-        }
-
-        public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
-        {
-            entry = entries.GetValueOrDefault((section, key)) as ConfigEntry<T>;
-            return entry != null;
         }
 
         internal void OnSettingChanged(ConfigEntryBase entry) => SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));

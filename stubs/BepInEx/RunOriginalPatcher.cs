@@ -36,9 +36,6 @@ namespace HarmonyLib
             }
         }
 
-        /// <summary>HarmonyX's call; in Lib.Harmony it is UnpatchAll(Id).</summary>
-        public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id);
-
         // static bool W(<same parameters, bool __runOriginal>) { var run = __runOriginal; prefix(..., ref run, ...); return run; }
         private static MethodInfo Wrap(MethodInfo prefix, int runOriginal)
         {
