@@ -1,4 +1,4 @@
-// Replacement for Jotunn: its id, loading an asset bundle from embedded resources, network attributes, crafting station names and lookup.
+// Replacement for Jotunn: its id, asset bundles from embedded resources, network attributes, crafting stations and a plug-in's translations.
 using System;
 using System.Collections.Generic;
 using System.IO;
