@@ -122,7 +122,7 @@ internal static class Search
             // onSuccess runs only when a result message was shown.
             onSuccess?.Invoke();
         }
-        else if (showNotFoundMsg)
+        else if (showNotFoundMsg && total == 0)
             NotFoundMessage(itemName);
 
         Logging<Plugin>.Info($"{total} found in {Result.Found.Count} nearby containers: {watch.ElapsedMilliseconds}ms");

@@ -23,8 +23,6 @@ internal static class SearchPatch
         if (__instance.m_character != Player.m_localPlayer) return;
         if (!Player.m_localPlayer.IsReady()) return;
         if (!Search.Result.IsActive || Search.Result.Found.Count == 0) return;
-        // Skipping the original stops the game from overwriting the head direction set here.
-        __runOriginal = false;
 
         var lookDir = __instance.GetLookFromPos();
         var closest = Vector3.zero;
@@ -43,6 +41,10 @@ internal static class SearchPatch
             closest = targetPos;
         }
 
+        // With every found piece destroyed there is no target, so the game turns the head.
+        if (float.IsPositiveInfinity(closestDistance)) return;
+        // Skipping the original stops the game from overwriting the head direction set here.
+        __runOriginal = false;
         // Easing 10% per call turns the head smoothly toward the closest result.
         __instance.m_headLookDir = Vector3.Slerp(__instance.m_headLookDir, (closest - lookDir).normalized, 0.1f);
     }

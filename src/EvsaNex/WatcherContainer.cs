@@ -98,8 +98,8 @@ namespace EvsaNex
         }
 
         /// <summary>
-        /// The inventory handler is added only for watched containers, and OnDestroy repeats the
-        /// ignore check to decide whether to remove it.
+        /// The inventory handler is added only for watched containers, and OnDestroy removes it
+        /// only for a watcher that Start added to the search list.
         /// </summary>
         private void Start()
         {
@@ -127,7 +127,7 @@ namespace EvsaNex
 
         private void OnDestroy()
         {
-            if (IsIgnored(_container)) return;
+            if (!Search.All.Containers.Contains(this)) return;
             _container.GetInventory().m_onChanged -= OnInventoryChanged;
             Logging.Info($"Watched container destroyed {this}");
             // Each item is set to zero so the diff with the last revision reports every item that

@@ -27,6 +27,7 @@ namespace EvsaNex
             }
             else
             {
+                _itemNames.Clear();
                 _itemNames.Add(_itemStand.m_currentItemName);
             }
             return _itemNames;

@@ -41,8 +41,8 @@ namespace EvsaNex
             }
 
             var name = Utils.GetPrefabName(Piece.name);
-            // Matches by prefix, so the first entry that starts with this piece name is used.
-            var c = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.StartsWith(name));
+            // The entry whose piece part (before the first colon) is this piece name is used.
+            var c = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.Split(':')[0] == name);
             var pieceWhitelist = new List<string>();
             if (c != null && c.Contains(":"))
             {
