@@ -73,7 +73,7 @@ namespace EvsaNex
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            if (Piece && IsValidPiece(Piece))
+            if (Piece)
             {
                 // Update signs in case containers had matching items.
                 SignItem.UpdateAffected(GetItemNames(), transform.position, null);
