@@ -42,7 +42,7 @@ namespace EvsaNex
 
             var name = Utils.GetPrefabName(Piece.name);
             // The entry whose piece part (before the first colon) is this piece name is used.
-            var c = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.Split(':')[0] == name);
+            var c = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.Split(':')[0].Trim() == name);
             var pieceWhitelist = new List<string>();
             if (c != null && c.Contains(":"))
             {
