@@ -15,7 +15,7 @@ internal static class PrefabInit
     /// <summary>
     /// 0.635 × 0.005 gives about 0.0032 world units per canvas unit.
     /// </summary>
-    private static readonly Vector3 DefaultIconScale = Vector3.one * 0.635f * 0.005f;
+    private static readonly Vector3 DefaultIconScale = Vector3.one * 0.635f * ImageScalingFactor;
     private static readonly Vector3 DefaultIconPosition = new Vector3(-0.26f, 0, 0);
     private const float ImageScalingFactor = 0.005f;
     private const float DefaultIconBrightness = 1;

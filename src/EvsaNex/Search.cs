@@ -141,7 +141,7 @@ internal static class Search
         var lookDir = target.Position - Player.m_localPlayer.GetHeadPoint();
         Player.m_localPlayer.SetLookDir(lookDir);
         BlockInput = true;
-        Player.m_localPlayer.Delay(1.0f, () => BlockInput = false);
+        Player.m_localPlayer.Delay(Configs.LookAnimationTime, () => BlockInput = false);
     }
 
     private static void NotFoundMessage(string itemName)

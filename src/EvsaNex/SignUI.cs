@@ -109,7 +109,7 @@ internal static class SignUI
         }
 
         var localPlayer = Player.m_localPlayer;
-        Search.Find(Search.All.Containers, name, localPlayer.transform.position, 25.0f, true, true, true, true, () => {
+        Search.Find(Search.All.Containers, name, localPlayer.transform.position, Configs.PlayerDetectRange, true, true, true, true, () => {
             // The menus are closed only after a result, and the input delay stops the close key
             // from also reaching the player.
             PlayerController.SetTakeInputDelay(0.5f);
