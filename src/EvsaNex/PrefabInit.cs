@@ -31,9 +31,9 @@ internal static class PrefabInit
         CreateStructure(signPrefab);
 
         return () => {
-            var pieceTable = signPrefab.GetComponent<Piece>();
-            pieceTable.m_craftingStation = Jotunn.Managers.PrefabManager.Instance.GetCraftingStation(Configs.CraftingStation.Value);
-            pieceTable.m_resources = Configs.CraftingRequirements.Value.ToRequirements();
+            var piece = signPrefab.GetComponent<Piece>();
+            piece.m_craftingStation = Jotunn.Managers.PrefabManager.Instance.GetCraftingStation(Configs.CraftingStation.Value);
+            piece.m_resources = Configs.CraftingRequirements.Value.ToRequirements();
         };
     }
 
@@ -87,18 +87,18 @@ internal static class PrefabInit
         qtyText.text = "0";
         qtyText.ApplyOutline();
 
-        var iconRootTransform = new GameObject("IconImage");
-        iconRootTransform.transform.SetParent(itemLayout.transform, false);
-        iconRootTransform.transform.localPosition = DefaultIconPosition;
-        iconRootTransform.transform.localScale = DefaultIconScale;
-        var iconImage = iconRootTransform.AddComponent<Image>();
+        var iconRoot = new GameObject("IconImage");
+        iconRoot.transform.SetParent(itemLayout.transform, false);
+        iconRoot.transform.localPosition = DefaultIconPosition;
+        iconRoot.transform.localScale = DefaultIconScale;
+        var iconImage = iconRoot.AddComponent<Image>();
         iconImage.material = Assets.SignIconMaterial;
         iconImage.color = Color.white * DefaultIconBrightness;
         // Multiplying by brightness scales alpha too, so alpha is forced back to fully opaque.
         iconImage.color = iconImage.color with { a = 1 };
 
-        var outlineImage = new GameObject("IconImageOutline", typeof(RectTransform));
-        var outlineRootTransform = (RectTransform)outlineImage.transform;
+        var outlineRoot = new GameObject("IconImageOutline", typeof(RectTransform));
+        var outlineRootTransform = (RectTransform)outlineRoot.transform;
         // The outline is 10% larger and sits at z 0.2, behind the icon, so only a black rim shows
         // around it.
         outlineRootTransform.localScale = Vector3.one * 1.1f;
@@ -107,8 +107,8 @@ internal static class PrefabInit
         outlineRootTransform.localPosition = localPosition;
         // With worldPositionStays false, the local scale and position set above stay relative to
         // the icon.
-        outlineImage.transform.SetParent(iconRootTransform.transform, false);
-        var iconImageOutline = outlineImage.AddComponent<Image>();
+        outlineRoot.transform.SetParent(iconRoot.transform, false);
+        var iconImageOutline = outlineRoot.AddComponent<Image>();
         iconImageOutline.material = Assets.SignIconOutlineMaterial;
 
         var signItem = sign.gameObject.AddComponent<SignItem>();

@@ -157,8 +157,8 @@ internal static class Search
         if (!Result.IsActive) return;
 
         Logging<Plugin>.Info("Resetting search");
-        foreach (var kv in Result.Found)
-            Highlight.Unselect(kv.Piece);
+        foreach (var found in Result.Found)
+            Highlight.Unselect(found.Piece);
 
         Result = new SearchResult();
         BlockInput = false;

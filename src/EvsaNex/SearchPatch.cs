@@ -24,7 +24,7 @@ internal static class SearchPatch
         if (!Player.m_localPlayer.IsReady()) return;
         if (!Search.Result.IsActive || Search.Result.Found.Count == 0) return;
 
-        var lookDir = __instance.GetLookFromPos();
+        var headPos = __instance.GetLookFromPos();
         var closest = Vector3.zero;
         var closestDistance = float.PositiveInfinity;
         foreach (var result in Search.Result.Found)
@@ -33,8 +33,8 @@ internal static class SearchPatch
             if (!result.Piece) continue;
             var targetPos = result.Position;
 
-            // Despite its name, lookDir holds the head position. Distance is measured from it.
-            var dist = targetPos.DistanceTo(lookDir);
+            // Distance is measured from the head position.
+            var dist = targetPos.DistanceTo(headPos);
 
             if (dist >= closestDistance) continue;
             closestDistance = dist;
@@ -46,6 +46,6 @@ internal static class SearchPatch
         // Skipping the original stops the game from overwriting the head direction set here.
         __runOriginal = false;
         // Easing 10% per call turns the head smoothly toward the closest result.
-        __instance.m_headLookDir = Vector3.Slerp(__instance.m_headLookDir, (closest - lookDir).normalized, 0.1f);
+        __instance.m_headLookDir = Vector3.Slerp(__instance.m_headLookDir, (closest - headPos).normalized, 0.1f);
     }
 }

@@ -168,8 +168,8 @@ namespace EvsaNex
         /// </summary>
         private void UpdateDisplayMode(Configs.ItemDisplayMode mode)
         {
-            var normalMode = mode == Configs.ItemDisplayMode.Icons;
-            SetViewMode(IsAssignedItem && normalMode ? ViewMode.ItemQty : ViewMode.Normal);
+            var iconMode = mode == Configs.ItemDisplayMode.Icons;
+            SetViewMode(IsAssignedItem && iconMode ? ViewMode.ItemQty : ViewMode.Normal);
         }
 
         private void SetTextColor(Color color)
@@ -373,24 +373,24 @@ namespace EvsaNex
                 return false;
             }
 
-            if (!prefab.TryGetComponent(out ItemDrop d))
+            if (!prefab.TryGetComponent(out ItemDrop itemDrop))
             {
                 Logging<Plugin>.Error($"ItemDrop component missing from {prefab.name}");
                 return false;
             }
 
-            item = d.m_itemData;
+            item = itemDrop.m_itemData;
             return true;
         }
 
         private void LoadFromZDO()
         {
-            var prefab = _nview.GetZDO().GetInt(ZDOVars.s_itemPrefab);
+            var itemHash = _nview.GetZDO().GetInt(ZDOVars.s_itemPrefab);
             // 0 is the stored value for an unassigned sign.
-            if (prefab == 0) return;
-            if (!TryGetItemFromHash(prefab, out var d)) return;
+            if (itemHash == 0) return;
+            if (!TryGetItemFromHash(itemHash, out var item)) return;
             
-            SetItem(d);
+            SetItem(item);
         }
 
         private void Save()
@@ -421,7 +421,7 @@ namespace EvsaNex
             // find signs that need updating
             var sw = new Stopwatch();
             sw.Start();
-            var r = new HashSet<ISign>();
+            var updatedSigns = new HashSet<ISign>();
             foreach (var sign in Search.All.Signs.InRange(position, Configs.SignDetectRange.Value, true))
             {
                 if (ignoreSigns?.Contains(sign) == true) continue;
@@ -429,15 +429,15 @@ namespace EvsaNex
                 if (sign.IsAssignedItem && items.Contains(sign.ItemName))
                 {
                     sign.UpdateQty();
-                    r.Add(sign);
+                    updatedSigns.Add(sign);
                 }
             }
 
             sw.Stop();
             
-            Logging<Plugin>.Info($"Update {r.Count} signs in {sw.ElapsedMilliseconds}ms");
+            Logging<Plugin>.Info($"Update {updatedSigns.Count} signs in {sw.ElapsedMilliseconds}ms");
 
-            return r;
+            return updatedSigns;
         }
     }
 }

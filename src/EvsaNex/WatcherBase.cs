@@ -37,12 +37,12 @@ namespace EvsaNex
         /// Signs near the old position lose this stock and signs near the new one gain it. The
         /// first pass's result is passed to the second so a sign near both is updated once.
         /// </summary>
-        public virtual void OnRedecorateAfter((Vector3, Quaternion) before)
+        public virtual void OnRedecorateAfter((Vector3 position, Quaternion rotation) before)
         {
             Logging.Info("After move, updating signs...");
             Logging.Info("Updating signs at old position");
             var itemNames = GetItemNames();
-            var affectedSigns = SignItem.UpdateAffected(itemNames, before.Item1, null);
+            var affectedSigns = SignItem.UpdateAffected(itemNames, before.position, null);
             Logging.Info("Updating signs at new position");
             SignItem.UpdateAffected(itemNames, transform.position, affectedSigns);
         }

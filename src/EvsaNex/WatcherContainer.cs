@@ -52,19 +52,19 @@ namespace EvsaNex
             if (!container) return true;
             var go = container.gameObject;
             bool isPrivate = container.m_privacy == Container.PrivacySetting.Private;
-            bool isPieceAssigned = container.m_piece && container.m_piece.IsPlacedByPlayer();
+            bool isPlacedByPlayer = container.m_piece && container.m_piece.IsPlacedByPlayer();
             bool isVehicle = container.m_wagon || go.GetComponentInParent<Ship>();
             bool isGhost = Player.IsPlacementGhost(go);
             bool result = 
                 (container.m_piece && Configs.IgnoredPieces.Value.Contains(container.m_piece.gameObject.GetPrefabName(), true)
                 || isPrivate
                 || isGhost
-                || !isPieceAssigned)
+                || !isPlacedByPlayer)
                 || isVehicle;
             if (result)
             {
                 Logging.Info($"Ignored: {container.name} {container.transform.position} " +
-                    $"IsBuildCursor: {isGhost} IsPrivateChest: {isPrivate} IsPlacedByPlayer: {isPieceAssigned} IsVehicle: {isVehicle}");
+                    $"IsBuildCursor: {isGhost} IsPrivateChest: {isPrivate} IsPlacedByPlayer: {isPlacedByPlayer} IsVehicle: {isVehicle}");
             }
             return result;
         }
@@ -141,14 +141,14 @@ namespace EvsaNex
         {
         }
 
-        public void OnRedecorateAfter((Vector3, Quaternion) before)
+        public void OnRedecorateAfter((Vector3 position, Quaternion rotation) before)
         {
             // This object was moved and had keys mapped. They all need adjusted.
             Logging.Info("After move, updating signs...");
             Logging.Info("Updating signs at old position");
             // Names come from a fresh sum of the inventory, not the cache.
             var itemNames = _container.GetInventory().SumItemsByName().Keys.ToHashSet();
-            var affectedSigns = SignItem.UpdateAffected(itemNames, before.Item1, null);
+            var affectedSigns = SignItem.UpdateAffected(itemNames, before.position, null);
             Logging.Info("Updating signs at new position");
             SignItem.UpdateAffected(itemNames, transform.position, affectedSigns);
         }

@@ -42,11 +42,11 @@ namespace EvsaNex
 
             var name = Utils.GetPrefabName(Piece.name);
             // The entry whose piece part (before the first colon) is this piece name is used.
-            var c = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.Split(':')[0].Trim() == name);
+            var entry = Configs.StaticResourcePieces.Value.FirstOrDefault(n => n.Split(':')[0].Trim() == name);
             var pieceWhitelist = new List<string>();
-            if (c != null && c.Contains(":"))
+            if (entry != null && entry.Contains(":"))
             {
-                var split = c.Split(':');
+                var split = entry.Split(':');
                 pieceWhitelist.AddRange(split.Skip(1).Select(s => s.Trim()));
             }
 
