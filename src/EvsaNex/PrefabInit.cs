@@ -102,9 +102,7 @@ internal static class PrefabInit
         // The outline is 10% larger and sits at z 0.2, behind the icon, so only a black rim shows
         // around it.
         outlineRootTransform.localScale = Vector3.one * 1.1f;
-        var localPosition = outlineRootTransform.localPosition;
-        localPosition = localPosition with { z = 0.2f };
-        outlineRootTransform.localPosition = localPosition;
+        outlineRootTransform.localPosition = outlineRootTransform.localPosition with { z = 0.2f };
         // With worldPositionStays false, the local scale and position set above stay relative to
         // the icon.
         outlineRoot.transform.SetParent(iconRoot.transform, false);

@@ -21,7 +21,7 @@ using static Zen.Lib.Config.Config;
 namespace EvsaNex
 {
     [DisallowMultipleComponent]
-    internal class SignItem : MonoBehaviour, ISign, ISearchable, IRedecorate
+    internal class SignItem : MonoBehaviour, ISign, IRedecorate
     {
         /// <summary>
         /// Maps a sign's GameObject to its SignItem so hover and interact patches skip repeated

@@ -208,9 +208,7 @@ namespace EvsaNex
         private static void Sign_OnCheckPermissionCompleted(Sign __instance)
         {
             if (!SignItem.TryLookup(__instance, out var signItem)) return;
-            {
-                if (signItem.IsAssignedItem) SetWidgetText(__instance, signItem.ItemText);
-            }
+            if (signItem.IsAssignedItem) SetWidgetText(__instance, signItem.ItemText);
         }
     }
 }

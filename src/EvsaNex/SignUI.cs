@@ -164,7 +164,7 @@ internal static class SignUI
     {
         // The drop button catches clicks only while an item is being dragged, so it does not block
         // hovering otherwise.
-        __instance.m_dropButton.image.raycastTarget = (bool)__instance.m_dragGo;
+        __instance.m_dropButton.image.raycastTarget = __instance.m_dragGo;
     }
 
     [HarmonyPatch(typeof(InventoryGui), nameof(InventoryGui.SetupRequirement))]
